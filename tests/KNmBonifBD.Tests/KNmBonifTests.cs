@@ -57,7 +57,7 @@ namespace KNmBonifBD.Tests
             host = BonusService.BonusService.Open(port);
         }
 
-        private object ApplyUpdates(string provider, params object[] rows)
+        private object ApplyUpdates(string provider, object[] rows)
         {
             int errorCount;
             object result = bonif.AS_ApplyUpdates(provider, rows, -1, out errorCount, ref ownerData);
@@ -87,7 +87,7 @@ namespace KNmBonifBD.Tests
         public void AS_GetRecords_wraps_a_scalar_filter_and_reads_all_with_DBNull()
         {
             Login();
-            ApplyUpdates("Lectura", new object[] { 5, "Ana" }, new object[] { 6, "Luis" });
+            ApplyUpdates("Lectura", new object[] { new object[] { 5, "Ana" }, new object[] { 6, "Luis" } });
 
             object parameters = 5;
             int recsOut;
@@ -107,7 +107,7 @@ namespace KNmBonifBD.Tests
         public void AS_ApplyUpdates_returns_DBNull_and_the_rows_are_kept()
         {
             Login();
-            Assert.Equal(DBNull.Value, ApplyUpdates("Escritura", new object[] { 1, "Eva" }, new object[] { 2, "Juan" }));
+            Assert.Equal(DBNull.Value, ApplyUpdates("Escritura", new object[] { new object[] { 1, "Eva" }, new object[] { 2, "Juan" } }));
 
             object parameters = DBNull.Value;
             int recsOut;
