@@ -84,17 +84,13 @@ namespace KNmBonifBD
                   return o;
                 
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 
-                  // A timeout gets the same single reconnect and retry as a lost connection. The
-                  // update delta may be sent twice if the first call reached the service before
-                  // timing out.
+                  // A timeout gets the same single reconnect as a lost connection, but the call is
+                  // not repeated: the update delta may have reached the service before timing out.
                   InicializaServer();
-                  Object o = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                  if (o == null)
-                      return System.DBNull.Value;
-                  return o;
+                  throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
                 
             }
             catch (Exception ex)
@@ -600,15 +596,12 @@ namespace KNmBonifBD
                     return t;
                   
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 
+                    // Reconnected but not repeated: the statement may have run before timing out.
                     InicializaServer();
-                    arreglo = (Object[])pDataIN;
-
-                    Int32 t = com.EjecutarSQL(arreglo, out respuesta, out pStError);
-                    pDataOUT = respuesta;
-                    return t;
+                    throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
                 
             }
             catch (Exception ex) 

@@ -3,6 +3,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using KactusDiscovery;
+using KNmBonifBD.ServiceReference;
 using Xunit;
 
 namespace KNmBonifBD.Tests
@@ -223,16 +225,32 @@ namespace KNmBonifBD.Tests
             Assert.Single(GetRecords("Reconexion", ref parameters, out recsOut));
 
             Restart();
-            Assert.Equal(DBNull.Value, ApplyUpdates("Reconexion", new object[] { new object[] { 2, "Luis" } }));
-
-            Restart();
             object dataOut;
             string error;
-            Assert.Equal(0, bonif.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
-
-            Restart();
             // The new session has no process of its own.
             Assert.Equal(1, bonif.Progreso(new object[] { "" }, out dataOut, out error));
+        }
+
+        [Fact]
+        public void A_timeout_rebuilds_the_connection_but_an_update_or_a_statement_is_not_sent_again()
+        {
+            host.Abort();
+            host = new ServiceHost(typeof(LostReplyService));
+            KnownTypesSerializerBehavior.Apply(host.AddServiceEndpoint(typeof(IBonusServiceWcf),
+                new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IBonusServiceWcf"));
+            host.Open();
+            bonif.Set_Appserver("localhost", port);
+            Login();
+
+            Assert.Contains(Inactividad, Assert.Throws<COMException>(() => ApplyUpdates("Respuesta perdida", new object[] { new object[] { 1, "Ana" } })).Message);
+            object parameters = DBNull.Value;
+            int recsOut;
+            Assert.Single(GetRecords("Respuesta perdida", ref parameters, out recsOut));
+
+            object dataOut;
+            string error;
+            Assert.Contains(Inactividad, Assert.Throws<COMException>(() => bonif.EjecutarSQL(new object[] { "UPDATE bonos SET valor = valor + 1" }, out dataOut, out error)).Message);
+            Assert.Equal(1, LostReplyService.Statements);
         }
 
         [Fact]
@@ -275,6 +293,30 @@ namespace KNmBonifBD.Tests
             Assert.Equal(0, other.Procesar(new object[] { "a" }, out dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
+        }
+    }
+
+    /// <summary>
+    /// The stand-in server, but the reply to an update or a SQL statement is lost after the server
+    /// has carried it out: its connection is dropped, which Mono reports to the caller as a timeout.
+    /// </summary>
+    public class LostReplyService : BonusService.BonusService, IBonusServiceWcf
+    {
+        public static int Statements;
+
+        public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object result = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            OperationContext.Current.Channel.Abort();
+            return result;
+        }
+
+        public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Statements++;
+            int result = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+            OperationContext.Current.Channel.Abort();
+            return result;
         }
     }
 }
