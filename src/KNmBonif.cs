@@ -319,24 +319,25 @@ namespace KNmBonifBD
             // so Set_Appserver and ProgramLogin must both have been called once before any
             // reconnect; otherwise the stored values are null.
             Set_Appserver(g_valueA, g_valueB);
-            // A result of 1 from the login is treated as failure and raised with the service's
-            // error text; any other value lets the caller retry its call. Because ProgramLogin
-            // swallows timeouts and communication faults and returns 0, a login that cannot reach
-            // the service passes this check and the retry then hits the same fault unhandled.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A result of 1 from the login, or an error text (ProgramLogin returns 0 with the
+            // exception text when it cannot reach the service), is raised as failure with that
+            // text; otherwise the caller retries its call.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || !String.IsNullOrEmpty(g_Txterror))
                  throw new System.Runtime.InteropServices.COMException(g_Txterror);
 
             
         }
 
         /// <summary>
-        /// The two values are stored for reconnects and a new channel replaces any previous one;
-        /// the old channel is not closed here.
+        /// The two values are stored for reconnects and a new channel replaces any previous one,
+        /// which is aborted.
         /// </summary>
         public void Set_Appserver(string valueA,string valueB  )
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
            com =  new ServiceWrapper<KNmBonifBD.ServiceReference.IBonusServiceWcf>(valueA,valueB).Channel;
 
