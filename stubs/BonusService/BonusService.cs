@@ -37,7 +37,13 @@ namespace BonusService
         /// <summary>Opens the service on the given port of this machine.</summary>
         public static ServiceHost Open(string port)
         {
-            ServiceHost host = new ServiceHost(typeof(BonusService));
+            return Open(port, typeof(BonusService));
+        }
+
+        /// <summary>Opens the given service type, this one or a subclass, on the given port.</summary>
+        public static ServiceHost Open(string port, Type service)
+        {
+            ServiceHost host = new ServiceHost(service);
             KnownTypesSerializerBehavior.Apply(host.AddServiceEndpoint(typeof(IBonusServiceWcf),
                 new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IBonusServiceWcf"));
             host.Open();

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KactusDiscovery;
 using KNmBonifBD.ServiceReference;
 using Xunit;
 
@@ -235,10 +234,7 @@ namespace KNmBonifBD.Tests
         public void A_timeout_rebuilds_the_connection_but_an_update_or_a_statement_is_not_sent_again()
         {
             host.Abort();
-            host = new ServiceHost(typeof(LostReplyService));
-            KnownTypesSerializerBehavior.Apply(host.AddServiceEndpoint(typeof(IBonusServiceWcf),
-                new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IBonusServiceWcf"));
-            host.Open();
+            host = BonusService.BonusService.Open(port, typeof(LostReplyService));
             bonif.Set_Appserver("localhost", port);
             Login();
 
