@@ -15,7 +15,7 @@ namespace KNmBonifBD
     [Guid("AFF57789-CA8C-48F1-995A-C7C5948021C0")]
     public interface IKNmBonif
     {
-        void  Set_Appserver(string valueA,string valueB);
+        void  Set_Appserver(string host,string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -47,8 +47,8 @@ namespace KNmBonifBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Shown to the user when the service is unreachable or times out and no reconnect is
@@ -315,10 +315,10 @@ namespace KNmBonifBD
         //-------------------------------------------------------
         private void InicializaServer()
         {
-            // The channel is rebuilt from the address values saved by the last Set_Appserver call,
+            // The channel is rebuilt from the host and port saved by the last Set_Appserver call,
             // so Set_Appserver and ProgramLogin must both have been called once before any
             // reconnect; otherwise the stored values are null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A result of 1 from the login, or an error text (ProgramLogin returns 0 with the
             // exception text when it cannot reach the service), is raised as failure with that
             // text; otherwise the caller retries its call.
@@ -329,17 +329,17 @@ namespace KNmBonifBD
         }
 
         /// <summary>
-        /// The two values are stored for reconnects and a new channel replaces any previous one,
+        /// The host and port are stored for reconnects and a new channel replaces any previous one,
         /// which is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA,string valueB  )
+        public void Set_Appserver(string host,string port  )
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-           com =  new ServiceWrapper<KNmBonifBD.ServiceReference.IBonusServiceWcf>(valueA,valueB).Channel;
+           com =  new ServiceWrapper<KNmBonifBD.ServiceReference.IBonusServiceWcf>(host,port).Channel;
 
         }
 
