@@ -521,9 +521,7 @@ namespace KNmBonifBD
             try 
             {
                 Object[] arreglo = (Object[])pDataIN;
-                Int32 t = com.GenerarRMT(arreglo);
-        
-                return t;
+                return com.GenerarRMT(arreglo);
             } 
             catch (System.ServiceModel.FaultException ex) 
             {
